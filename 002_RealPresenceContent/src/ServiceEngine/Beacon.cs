@@ -10,13 +10,13 @@ namespace RealPresenceContent.ServiceEngine
         public BeaconDetectedEventArgs(string name, short radio, byte[] payLoad)
         {
             Name = name;
-            Radio = radio;
-            Data = payLoad;
+            Rssi = radio;
+            PayloadData = payLoad;
         }
 
         public string Name { get; private set; }
-        public short Radio { get; private set; }
-        public byte[] Data { get; private set; }
+        public short Rssi { get; private set; }
+        public byte[] PayloadData { get; private set; }
     }
 
     public class BeaconEngine : IBeaconEngine

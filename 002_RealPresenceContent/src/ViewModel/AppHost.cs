@@ -4,13 +4,7 @@ using System.Windows;
 using System.Windows.Interop;
 using RealPresenceContent.Model.Hendrix;
 using RealPresenceContent.ServiceEngine;
-using RealPresenceContent.ViewModel.Common;
 using RealPresenceContent.Utilities;
-using RealPresenceContent.Utilities.Native;
-using RealPresenceContent.Utilities.Popup;
-using RealPresenceContent.ViewModel.Windows;
-using RealPresenceContent.Model.Resources;
-using RealPresenceContent.Model.UserSettings;
 using RealPresenceContent.Model.Configuration;
 
 namespace RealPresenceContent.ViewModel

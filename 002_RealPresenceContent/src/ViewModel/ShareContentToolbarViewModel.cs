@@ -3,11 +3,8 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using RealPresenceContent.Utilities;
 using RealPresenceContent.Model.Hendrix;
-using RealPresenceContent.Model.MediaSession;
 using RealPresenceContent.Model.Configuration;
-using RealPresenceContent.Model.LocalDataBase;
 using RealPresenceContent.ServiceEngine;
-using RealPresenceContent.ViewModel.SmartPairing;
 using RealPresenceContent.ViewModel.PPCIP;
 
 namespace RealPresenceContent.ViewModel
@@ -169,7 +166,7 @@ namespace RealPresenceContent.ViewModel
             {
                 maxRestoreBtnIsEnable = value;
                 LogManager.Debug("MaxRestoreBtnIsEnable change: " + maxRestoreBtnIsEnable.ToString());
-                OnPropertyChanged("maxRestoreBtnIsEnable");
+                OnPropertyChanged("MaxRestoreBtnIsEnable");
             }
         }
        

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using RealPresenceDesktop.XMLAPI.schema;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;

@@ -8,7 +8,6 @@ using RealPresenceContent.Model.Pholio.JsonData;
 using RealPresenceContent.Model.PairHistory;
 using RealPresenceContent.Model.SmartPairing;
 using RealPresenceContent.Utilities;
-using RealPresenceDesktop.XMLAPI.schema;
 using RealPresenceContent.ServiceEngine;
 using System.Threading.Tasks;
 using System.Threading;

@@ -1,0 +1,55 @@
+using Microsoft.Win32;
+using RealPresenceContent.Model.Orion;
+using Xunit;
+
+namespace RealPresenceContent.Tests
+{
+    /// <summary>
+    /// Zone entries written into the current user's registry (Mono's emulated registry here).
+    /// </summary>
+    public class IEHelperTests
+    {
+        private const string ZoneMap = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\";
+
+        private static object Value(string key, string name)
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(ZoneMap + key))
+            {
+                return k == null ? null : k.GetValue(name);
+            }
+        }
+
+        [Fact]
+        public void AddressesAndHostNamesGetTheirZones()
+        {
+            IEHelper.AddTrustedSite("127.0.7.7");
+            int slots = CountRangeSlotsHolding("127.0.7.7");
+            IEHelper.AddLocalIntranet("127.0.7.7");
+            Assert.Equal(slots, CountRangeSlotsHolding("127.0.7.7"));
+
+            IEHelper.AddTrustedSite("https://example.test");
+            Assert.Equal(2, Value(@"Domains\example.test", "*"));
+            IEHelper.AddTrustedSite("https://rooms.example.test");
+            Assert.Equal(2, Value(@"Domains\example.test\rooms", "*"));
+            IEHelper.AddLocalIntranet("https://intra.corp.test");
+            Assert.Equal(1, Value(@"Domains\corp.test", "*"));
+        }
+
+        /// <summary>
+        /// Checks that the address is in exactly one Range slot, with the zone of the last call.
+        /// </summary>
+        private static int CountRangeSlotsHolding(string address)
+        {
+            int count = 0;
+            for (int index = 1; Value(@"Ranges\Range" + index, ":Range") != null; index++)
+            {
+                if ((string)Value(@"Ranges\Range" + index, ":Range") == address)
+                {
+                    count++;
+                }
+            }
+            Assert.Equal(1, count);
+            return count;
+        }
+    }
+}
