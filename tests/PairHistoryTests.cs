@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using RealPresenceContent;
 using RealPresenceContent.Model.PairHistory;
 using RealPresenceContent.ServiceEngine;
 using Xunit;
@@ -12,7 +11,7 @@ namespace RealPresenceContent.Tests
         [Fact]
         public void PairingAgainKeepsOneRowNewestFirstAndDeleteRemovesIt()
         {
-            HistoryPairManager history = ModuleContext.Instance.HistoryPairManager;
+            HistoryPairManager history = TestHost.Context.HistoryPairManager;
             DateTime start = new DateTime(2030, 1, 1);
             history.UpdatePairInfo(new PairHistoryInfo("Room A", "Room A", "127.0.9.1", start));
             history.UpdatePairInfo(new PairHistoryInfo("Room B", "Room B", "127.0.9.2", start.AddMinutes(1)));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RealPresenceContent.ViewModel;
 
 namespace RealPresenceContent.Model.SmartPairing
 {
@@ -26,6 +27,14 @@ namespace RealPresenceContent.Model.SmartPairing
         }
 
         public object GetLocalContentSharing()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Starts sharing a local monitor (MonitorInfo) or application window (ApplicationInfo).
+        /// </summary>
+        public void ShareLocalContent(CommonAppMonInfo item)
         {
             throw new NotImplementedException();
         }

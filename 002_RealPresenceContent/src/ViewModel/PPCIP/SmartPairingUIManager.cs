@@ -13,6 +13,7 @@ namespace RealPresenceContent.ViewModel.PPCIP
         event EventHandler RoomDeviceConnecting;
         event EventHandler RoomDeviceConnected;
         event EventHandler<RoomDeviceConnectionAuthenticationEventArgs> RoomDeviceConnectionAuthenticationChanged;
+        event EventHandler RoomDeviceDisconnected;
     }
 
     public class SmartPairingUIManager : ISmartPairingUIManager
@@ -32,6 +33,7 @@ namespace RealPresenceContent.ViewModel.PPCIP
         public event EventHandler RoomDeviceConnecting;
         public event EventHandler RoomDeviceConnected;
         public event EventHandler<RoomDeviceConnectionAuthenticationEventArgs> RoomDeviceConnectionAuthenticationChanged;
+        public event EventHandler RoomDeviceDisconnected;
 
         public SmartPairingManager SmartPairingManager
         {
