@@ -1,6 +1,7 @@
 using System;
 using RealPresenceContent.Model.GsHdxDevice;
 using RealPresenceContent.Model.SmartPairing.PPCIP;
+using RealPresenceContent.Utilities;
 
 namespace RealPresenceContent.Model.SmartPairing
 {
@@ -10,6 +11,8 @@ namespace RealPresenceContent.Model.SmartPairing
     public class SmartPairingManager
     {
         private static SmartPairingManager _manager = new SmartPairingManager();
+
+        private PPCIP_COMMUNICATION_MODE m_lastCommunicationMode = PPCIP_COMMUNICATION_MODE.PPCIP_COMMUNICATION_IP;
 
         public static SmartPairingManager SharedInstance()
         {
@@ -32,37 +35,50 @@ namespace RealPresenceContent.Model.SmartPairing
 
         public RoomDeviceConnectionStatus ConnectionStatus
         {
-            get { throw new NotImplementedException(); }
+            get { return PPCIP.CurrentConnectionStatus; }
         }
 
+        /// <summary>
+        /// The status before the latest change.
+        /// </summary>
         public RoomDeviceConnectionStatus LastConnectionStatus
         {
-            get { throw new NotImplementedException(); }
+            get { return PPCIP.LastConnectionStatus; }
         }
 
         public PlayContentStatus PlayContentStatus
         {
-            get { throw new NotImplementedException(); }
+            get { return PPCIP.CurrentPlayContentStatus; }
         }
 
+        /// <summary>
+        /// How the latest connect reached the room: USB for a USB device, else IP.
+        /// </summary>
         public PPCIP_COMMUNICATION_MODE LastCommunicationMode
         {
-            get { throw new NotImplementedException(); }
+            get { return m_lastCommunicationMode; }
         }
 
+        /// <summary>
+        /// Starts connecting; the outcome comes through PPCIP's events.
+        /// </summary>
         public void Connect(string clientName, string password, string ip, DEVICE_TYPE deviceType)
         {
-            throw new NotImplementedException();
+            LogManager.Debug("SmartPairingManager::Connect - ip: {0}, type: {1}", ip, deviceType);
+            m_lastCommunicationMode = (deviceType == DEVICE_TYPE.USB) ? PPCIP_COMMUNICATION_MODE.PPCIP_COMMUNICATION_USB : PPCIP_COMMUNICATION_MODE.PPCIP_COMMUNICATION_IP;
+            PPCIP.Connect(clientName, password, ip, deviceType);
         }
 
         public void Disconnect()
         {
-            throw new NotImplementedException();
+            LogManager.DebugMethodEnter();
+            PPCIP.Disconnect();
         }
 
         public void CancelConnect()
         {
-            throw new NotImplementedException();
+            LogManager.DebugMethodEnter();
+            PPCIP.CancelConnect();
         }
     }
 }
