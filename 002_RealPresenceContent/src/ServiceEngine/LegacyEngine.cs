@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Net;
-using RealPresenceContent.Utilities;
 
 namespace RealPresenceContent.ServiceEngine
 {
@@ -27,36 +24,11 @@ namespace RealPresenceContent.ServiceEngine
         }
 
         /// <summary>
-        /// A GET of the URL; on failure the room's HTTP status is handed back when it answered.
+        /// The same GET as a room query, handing back the room's HTTP status on failure.
         /// </summary>
         public bool GetLegacyInfoEx(string ip, string restApiUrl, string requestData, out string responseMessage, out HttpStatusCode retCode)
         {
-            responseMessage = string.Empty;
-            retCode = HttpStatusCode.OK;
-            try
-            {
-                HttpWebRequest httpWebRequest = HttpWebRequestUtil.Create(restApiUrl);
-                httpWebRequest.Method = "GET";
-                httpWebRequest.ContentType = "application/json";
-                httpWebRequest.Timeout = 2000;
-
-                using (HttpWebResponse webResponse = httpWebRequest.GetResponse() as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
-                {
-                    responseMessage = reader.ReadToEnd();
-                }
-                return true;
-            }
-            catch (Exception exception)
-            {
-                LogManager.Exception(exception);
-                WebException webException = exception as WebException;
-                if (webException != null && webException.Response != null)
-                {
-                    retCode = ((HttpWebResponse)webException.Response).StatusCode;
-                }
-                return false;
-            }
+            return HendrixEngine.Instance().GetHendrixInfoEx(ip, restApiUrl, requestData, out responseMessage, out retCode);
         }
     }
 }

@@ -5,15 +5,12 @@ using System.Runtime.Serialization;
 namespace RealPresenceContent.Model.Hendrix
 {
     /// <summary>
-    /// One panel's state as the room reports it, in the sourceId format. The state travels as its
-    /// name ("onstage"), read through State.
+    /// One panel's state as the room reports it. The state travels as its name ("onstage"), read
+    /// through State; a missing or unknown name reads as allState.
     /// </summary>
     [DataContract]
-    public class StateChangedPanelView
+    public class ReportedPanelState
     {
-        [DataMember(IsRequired = false)]
-        public string sourceId { get; set; }
-
         [DataMember(IsRequired = false)]
         public bool restorable { get; set; }
 
@@ -22,29 +19,32 @@ namespace RealPresenceContent.Model.Hendrix
 
         public PanelViewState State
         {
-            get { return PanelStateName.Parse(state); }
+            get
+            {
+                PanelViewState panelState;
+                return Enum.TryParse(state, out panelState) ? panelState : PanelViewState.allState;
+            }
         }
     }
 
     /// <summary>
-    /// One panel's state in the panelId format.
+    /// A panel's state in the sourceId format.
     /// </summary>
     [DataContract]
-    public class StateChangedPanelView_NewVersion
+    public class StateChangedPanelView : ReportedPanelState
+    {
+        [DataMember(IsRequired = false)]
+        public string sourceId { get; set; }
+    }
+
+    /// <summary>
+    /// A panel's state in the panelId format.
+    /// </summary>
+    [DataContract]
+    public class StateChangedPanelView_NewVersion : ReportedPanelState
     {
         [DataMember(IsRequired = false)]
         public string panelId { get; set; }
-
-        [DataMember(IsRequired = false)]
-        public bool restorable { get; set; }
-
-        [DataMember(Name = "state", IsRequired = false)]
-        public string state { get; set; }
-
-        public PanelViewState State
-        {
-            get { return PanelStateName.Parse(state); }
-        }
     }
 
     [DataContract]
@@ -94,18 +94,6 @@ namespace RealPresenceContent.Model.Hendrix
         {
             get { return Action.ToString(); }
             set { Action = (PanelActions)Enum.Parse(typeof(PanelActions), value); }
-        }
-    }
-
-    static class PanelStateName
-    {
-        /// <summary>
-        /// A missing or unknown name reads as allState.
-        /// </summary>
-        public static PanelViewState Parse(string name)
-        {
-            PanelViewState state;
-            return Enum.TryParse(name, out state) ? state : PanelViewState.allState;
         }
     }
 }
