@@ -1,5 +1,13 @@
 // Stand-in for the cloud services the program calls, on 127.0.0.1 over plain http and ws:
 // the location and pairing service (REST and a websocket), the update check and the usage upload.
+//   GET  /pholio/locations?locatorId=N   LocationsObject (first locator's id in hex)
+//   GET  /pholio/devices/ID              DeviceObject with properties.ipv4, or 404
+//   POST /pholio/locations/ID/pair       LocationPairRequest -> 200 LocationPairResponse with the
+//                                        session name, or 403 with LOCATION_INVALID_PIN or
+//                                        LOCATION_REQUIRE_PIN
+//   ws   /pholio/ws                      JoinSessionRequest -> EndpointState; EndpointLeft at "end"
+//   POST /orion/checkupdate              CheckUpdateRequest -> CheckUpdateResponse
+//   POST /usage                          DataCollectionRecord list -> 200
 using System;
 using System.Collections.Generic;
 using System.IO;
