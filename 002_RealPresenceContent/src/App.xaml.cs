@@ -1,11 +1,76 @@
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
+using RealPresenceContent.Model.Hendrix;
+using RealPresenceContent.Model.Orion;
+using RealPresenceContent.Utilities;
+using RealPresenceContent.ViewModel.PPCIP;
 
 namespace RealPresenceContent
 {
     /// <summary>
-    /// The program's start.
+    /// The program's start. Command line: [room address [password]] pairs with that room at once.
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            LogManager.DebugMethodEnter();
+
+            // The managers' timers and the beacon scan run on the thread that creates them.
+            IHendrixManager hendrixManager = ModuleContext.Instance.HendrixManager;
+
+            IOrionLoginManager orionLoginManager = new OrionLoginManager();
+            try
+            {
+                orionLoginManager.SetBrowserEmulationVersion();
+            }
+            catch (Exception ex)
+            {
+                LogManager.Exception(ex);
+            }
+            Task.Run(() => CheckUpdate(orionLoginManager));
+
+            View.MainWindow window = new View.MainWindow();
+            MainWindow = window;
+            window.Show();
+
+            if (e.Args.Length > 0)
+            {
+                string address = e.Args[0];
+                string password = e.Args.Length > 1 ? e.Args[1] : string.Empty;
+                ViewUtils.PairFrom = PairFrom.MANUAL;
+                ViewUtils.InitializePpcipView(true, address);
+                PPCIPViewModel viewModel = window.ppcipView.ViewModel;
+                Task.Run(() => viewModel.AutoPairForCommandLine(address, password));
+            }
+            LogManager.DebugMethodExit();
+        }
+
+        /// <summary>
+        /// Tells the user, with the download address, when the service has a newer version.
+        /// </summary>
+        private void CheckUpdate(IOrionLoginManager orionLoginManager)
+        {
+            try
+            {
+                Version current = Assembly.GetExecutingAssembly().GetName().Version;
+                string newerVersion;
+                string newerPackageUrl;
+                Version newer;
+                if (orionLoginManager.CheckUpdate(current.ToString(), out newerVersion, out newerPackageUrl)
+                    && Version.TryParse(newerVersion, out newer) && newer > current)
+                {
+                    string message = string.Format(StringUtils.GetString("PPA_NEWER_VERSION_AVAILABLE"), newerVersion, newerPackageUrl);
+                    Dispatcher.BeginInvoke(new Action(() => CustomMessageBox.Show(message, MessageBoxButton.OK)));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Exception(ex);
+            }
+        }
     }
 }

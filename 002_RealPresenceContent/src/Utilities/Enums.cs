@@ -12,6 +12,8 @@ namespace RealPresenceContent.Utilities
         StandAlonePairedView,
         SignInModePinCodeView,
         SignInModePasswordView,
+        PairingView,
+        PPCIPView,
     }
 
     /// <summary>

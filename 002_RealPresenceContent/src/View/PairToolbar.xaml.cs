@@ -23,6 +23,7 @@ namespace RealPresenceContent.View
         {
             InitializeComponent();
             this.IsVisibleChanged += PairToolbar_IsVisibleChanged;
+            PPCIPManager.SharedInstance().RoomDeviceConnectionStatusChanged += (s, e) => Dispatcher.BeginInvoke(new Action(() => PPCIP_RoomDeviceConnectionStatusChanged(s, e)));
         }
 
         private void PPCIP_RoomDeviceConnectionStatusChanged(object sender, RoomDeviceConnectionStatusChangedEventArgs e)

@@ -305,6 +305,8 @@ namespace RealPresenceContent.View
       SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
       SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
 
+      this.smartPairingUIMgr.RoomDeviceDisconnected += ShareContentToolbarViewModel_RoomDeviceDisconnected;
+
       // The play-status handler is attached only when the device is connected at construction.
       // closeAppToolbar detaches it.
       if (this.smartPairingUIMgr.SmartPairingManager.PPCIP.CurrentConnectionStatus == RoomDeviceConnectionStatus.Connected)
@@ -342,6 +344,8 @@ namespace RealPresenceContent.View
     /// </summary>
     private void PPCIP_PlayContentStatusChanged(object sender, Model.SmartPairing.PlayContentStatusChangedEventArgs e)
     {
+      // The connection library raises this off the UI thread.
+      if (!this.Dispatcher.CheckAccess()) { this.Dispatcher.BeginInvoke(new Action(() => PPCIP_PlayContentStatusChanged(sender, e))); return; }
       if (e.PlayContentStatus == RealPresenceContent.Model.SmartPairing.PlayContentStatus.ContentCovered)
       {
         ground.Fill = System.Windows.Media.Brushes.Red;
@@ -511,6 +515,7 @@ namespace RealPresenceContent.View
         this.ViewModel.UnRegisterEvents();
         this.Close();
         smartPairingUIMgr.SmartPairingManager.PPCIP.PlayContentStatusChanged -= this.PPCIP_PlayContentStatusChanged;
+        smartPairingUIMgr.RoomDeviceDisconnected -= ShareContentToolbarViewModel_RoomDeviceDisconnected;
         ViewUtils.WPFWindow().ToolBar = null;
       }
 
