@@ -5,6 +5,7 @@ using System.Windows;
 using RealPresenceContent.Model.Hendrix;
 using RealPresenceContent.Model.Orion;
 using RealPresenceContent.Utilities;
+using RealPresenceContent.ViewModel;
 using RealPresenceContent.ViewModel.PPCIP;
 
 namespace RealPresenceContent
@@ -22,16 +23,16 @@ namespace RealPresenceContent
             // The managers' timers and the beacon scan run on the thread that creates them.
             IHendrixManager hendrixManager = ModuleContext.Instance.HendrixManager;
 
-            IOrionLoginManager orionLoginManager = new OrionLoginManager();
             try
             {
+                IOrionLoginManager orionLoginManager = new OrionLoginManager();
                 orionLoginManager.SetBrowserEmulationVersion();
+                Task.Run(() => CheckUpdate(orionLoginManager));
             }
             catch (Exception ex)
             {
                 LogManager.Exception(ex);
             }
-            Task.Run(() => CheckUpdate(orionLoginManager));
 
             View.MainWindow window = new View.MainWindow();
             MainWindow = window;
@@ -44,6 +45,9 @@ namespace RealPresenceContent
                 ViewUtils.PairFrom = PairFrom.MANUAL;
                 ViewUtils.InitializePpcipView(true, address);
                 PPCIPViewModel viewModel = window.ppcipView.ViewModel;
+                // The view model's connected handler names the room from SelectedInfo, which only
+                // its own pairing sets; the address stands for the name here.
+                viewModel.SelectedInfo = new DeviceInfo(address, address, GsHdxDevice.DEVICE_TYPE.LEGACY);
                 Task.Run(() => viewModel.AutoPairForCommandLine(address, password));
             }
             LogManager.DebugMethodExit();
