@@ -345,7 +345,11 @@ namespace RealPresenceContent.View
     private void PPCIP_PlayContentStatusChanged(object sender, Model.SmartPairing.PlayContentStatusChangedEventArgs e)
     {
       // The connection library raises this off the UI thread.
-      if (!this.Dispatcher.CheckAccess()) { this.Dispatcher.BeginInvoke(new Action(() => PPCIP_PlayContentStatusChanged(sender, e))); return; }
+      if (!this.Dispatcher.CheckAccess())
+      {
+        this.Dispatcher.BeginInvoke(new Action(() => PPCIP_PlayContentStatusChanged(sender, e)));
+        return;
+      }
       if (e.PlayContentStatus == RealPresenceContent.Model.SmartPairing.PlayContentStatus.ContentCovered)
       {
         ground.Fill = System.Windows.Media.Brushes.Red;
