@@ -22,6 +22,8 @@ namespace RealPresenceContent
 
             // The managers' timers and the beacon scan run on the thread that creates them.
             IHendrixManager hendrixManager = ModuleContext.Instance.HendrixManager;
+            // The usage gathered in earlier runs goes to the usage service.
+            Task.Run(() => ModuleContext.Instance.DataCollectionInfoManager.UploadDataCollection());
 
             try
             {
