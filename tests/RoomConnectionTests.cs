@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -6,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using RealPresenceContent.Model.GsHdxDevice;
 using RealPresenceContent.Model.Hendrix;
+using RealPresenceContent.Model.PairHistory;
 using RealPresenceContent.Model.SmartPairing;
 using RealPresenceContent.Model.SmartPairing.PPCIP;
 using RealPresenceContent.ViewModel;
@@ -188,10 +190,26 @@ namespace RealPresenceContent.Tests
             return monitor;
         }
 
+        /// <summary>
+        /// How often sharing a monitor was counted in the usage data.
+        /// </summary>
+        private static long MonitorShares()
+        {
+            using (SQLiteConnection connection = SQLiteDBProvider.CreateConnection())
+            using (SQLiteCommand command = new SQLiteCommand("SELECT COALESCE(SUM(Count), 0) FROM DataCollectionTable WHERE Action = @action", connection))
+            {
+                connection.Open();
+                command.Parameters.AddWithValue("@action", "shareLocalMonitor");
+                return (long)command.ExecuteScalar();
+            }
+        }
+
         [Fact]
         public void SharingAMonitorPlaysItAndFollowsTheRoomsLayout()
         {
+            long shares = MonitorShares();
             MonitorInfo monitor = PairAndShareAMonitor();
+            Assert.Equal(shares + 1, MonitorShares());
             Assert.Contains(Hendrix.GetContentLayoutState(PinRoom, "vclan1", PanelViewState.onstage, Pin).panels, p => p.panelId == "vclan1");
             Assert.Equal(PanelViewState.onstage, monitor.State);
             Assert.False(TestHost.Context.PanelRestorable);

@@ -228,6 +228,14 @@ static void end_session(struct session *s)
     free(s);
 }
 
+/* Marks the session as ending before its last event, so that a next connect waits for it. */
+static void mark_ending(struct session *s)
+{
+    pthread_mutex_lock(&g_lock);
+    s->closing = 1;
+    pthread_mutex_unlock(&g_lock);
+}
+
 /* The reader thread of one connection: connects, reports the answer, then every notice. */
 static void *session_main(void *arg)
 {
@@ -244,6 +252,7 @@ static void *session_main(void *arg)
         || read_line(sock, s->buffer, &s->buffered, line, ANSWER_TIMEOUT_MS, &s->cancelled) != 0)
     {
         int code = s->cancelled ? PPCIP_ERROR_CANCELLED : PPCIP_ERROR_CONNECT_FAILED;
+        mark_ending(s);
         callback(PPCIP_EVENT_CONNECT_FAILED, code, "");
         end_session(s);
         return NULL;
@@ -252,6 +261,7 @@ static void *session_main(void *arg)
     if (strncmp(line, "CONNECTED\t", 10) != 0)
     {
         int code = s->cancelled ? PPCIP_ERROR_CANCELLED : connect_error_of(line);
+        mark_ending(s);
         callback(PPCIP_EVENT_CONNECT_FAILED, code, "");
         end_session(s);
         return NULL;
@@ -265,6 +275,7 @@ static void *session_main(void *arg)
     {
         /* Cancelled while the room was answering: leave the room again at once. */
         send_line(sock, "DISCONNECT\n");
+        mark_ending(s);
         callback(PPCIP_EVENT_CONNECT_FAILED, PPCIP_ERROR_CANCELLED, "");
         end_session(s);
         return NULL;
@@ -314,6 +325,7 @@ static void *session_main(void *arg)
         }
     }
 
+    mark_ending(s);
     callback(PPCIP_EVENT_DISCONNECTED, 0, "");
     end_session(s);
     return NULL;
