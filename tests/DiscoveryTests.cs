@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using RealPresenceContent.Model.Hendrix;
 using Xunit;
 
@@ -34,14 +32,14 @@ namespace RealPresenceContent.Tests
         public HendrixInfo WaitForRoom(string ip)
         {
             HendrixInfo room = null;
-            WaitUntil(() =>
+            TestHost.WaitUntil(() =>
             {
                 lock (m_detected)
                 {
                     room = m_detected.LastOrDefault(r => r.IpAddress == ip);
                 }
                 return room != null;
-            });
+            }, 15);
             return room;
         }
 
@@ -51,20 +49,6 @@ namespace RealPresenceContent.Tests
             {
                 return m_detected.Any(r => r.IpAddress == ip);
             }
-        }
-
-        public static bool WaitUntil(Func<bool> condition)
-        {
-            Stopwatch waited = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (waited.Elapsed > TimeSpan.FromSeconds(15))
-                {
-                    return false;
-                }
-                Thread.Sleep(50);
-            }
-            return true;
         }
 
         public void Dispose()
@@ -120,7 +104,7 @@ namespace RealPresenceContent.Tests
             IHendrixManager hendrix = TestHost.Context.HendrixManager;
             // The legacy beacon follows the pano one; its query answers 404.
             Assert.NotNull(m_rooms.WaitForRoom(DiscoveryFixture.Pano));
-            Assert.True(DiscoveryFixture.WaitUntil(() => hendrix.LastHttpErrCode == HttpStatusCode.NotFound), "legacy room not queried");
+            Assert.True(TestHost.WaitUntil(() => hendrix.LastHttpErrCode == HttpStatusCode.NotFound, 15), "legacy room not queried");
 
             Assert.False(m_rooms.WasDetected(DiscoveryFixture.Legacy));
             Assert.DoesNotContain(hendrix.DectedHendixInfoList, r => r.IpAddress == DiscoveryFixture.Legacy);

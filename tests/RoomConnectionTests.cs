@@ -1,10 +1,8 @@
 using System;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using RealPresenceContent.Model.GsHdxDevice;
 using RealPresenceContent.Model.Hendrix;
 using RealPresenceContent.Model.PairHistory;
@@ -70,12 +68,7 @@ namespace RealPresenceContent.Tests
 
         private static void WaitUntil(Func<bool> condition)
         {
-            Stopwatch waited = Stopwatch.StartNew();
-            while (!condition() && waited.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
+            Assert.True(TestHost.WaitUntil(condition, 10));
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -22,6 +25,23 @@ namespace RealPresenceContent.Tests
         public static ModuleContext Context
         {
             get { return ModuleContext.Instance; }
+        }
+
+        /// <summary>
+        /// Polls the condition until it holds or the seconds have passed; tells which.
+        /// </summary>
+        public static bool WaitUntil(Func<bool> condition, int seconds)
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (waited.Elapsed > TimeSpan.FromSeconds(seconds))
+                {
+                    return false;
+                }
+                Thread.Sleep(20);
+            }
+            return true;
         }
     }
 }
