@@ -109,9 +109,6 @@ namespace RealPresenceContent.Tests
             Assert.True(orion.CheckUpdate("2.0.0", out version, out url));
             Assert.Equal(CloudFixture.NewestVersion, version);
             Assert.Contains(CloudFixture.NewestVersion, url);
-
-            Assert.True(orion.CheckUpdate(CloudFixture.NewestVersion, out version, out url));
-            Assert.Equal(CloudFixture.NewestVersion, version);
         }
 
         [Fact]

@@ -10,7 +10,9 @@ namespace RealPresenceContent.Tests
     /// <summary>
     /// Listens to HendrixManager.HendrixDetected first, then starts a pano and a legacy room
     /// sending their beacons, so no detection is missed. The test runner's current directory is
-    /// the tests' folder, where BeaconEngine finds iBeaconScanDll.dll.
+    /// the tests' folder, where BeaconEngine finds iBeaconScanDll.dll. Each address is handled
+    /// once in 120 s, so before the rooms start a query that reaches no room sets
+    /// LastHttpErrCode back to OK: only this legacy room's beacon can make it NotFound again.
     /// </summary>
     public sealed class DiscoveryFixture : IDisposable
     {
@@ -23,6 +25,8 @@ namespace RealPresenceContent.Tests
         public DiscoveryFixture()
         {
             TestHost.Context.HendrixManager.HendrixDetected += OnHendrixDetected;
+            Assert.Null(TestHost.Context.HendrixManager.GetHendrixInfo(Legacy));
+            Assert.Equal(HttpStatusCode.OK, TestHost.Context.HendrixManager.LastHttpErrCode);
             m_rooms = new Rooms();
         }
 

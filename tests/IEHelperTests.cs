@@ -23,9 +23,9 @@ namespace RealPresenceContent.Tests
         public void AddressesAndHostNamesGetTheirZones()
         {
             IEHelper.AddTrustedSite("127.0.7.7");
-            int slots = CountRangeSlotsHolding("127.0.7.7");
+            Assert.Equal(2, ZoneOfRangeHolding("127.0.7.7"));
             IEHelper.AddLocalIntranet("127.0.7.7");
-            Assert.Equal(slots, CountRangeSlotsHolding("127.0.7.7"));
+            Assert.Equal(1, ZoneOfRangeHolding("127.0.7.7"));
 
             IEHelper.AddTrustedSite("https://example.test");
             Assert.Equal(2, Value(@"Domains\example.test", "*"));
@@ -36,20 +36,21 @@ namespace RealPresenceContent.Tests
         }
 
         /// <summary>
-        /// Checks that the address is in exactly one Range slot, with the zone of the last call.
+        /// Checks that the address is in exactly one Range slot and gives that slot's zone.
         /// </summary>
-        private static int CountRangeSlotsHolding(string address)
+        private static object ZoneOfRangeHolding(string address)
         {
-            int count = 0;
+            string slot = null;
             for (int index = 1; Value(@"Ranges\Range" + index, ":Range") != null; index++)
             {
                 if ((string)Value(@"Ranges\Range" + index, ":Range") == address)
                 {
-                    count++;
+                    Assert.Null(slot);
+                    slot = @"Ranges\Range" + index;
                 }
             }
-            Assert.Equal(1, count);
-            return count;
+            Assert.NotNull(slot);
+            return Value(slot, "*");
         }
     }
 }

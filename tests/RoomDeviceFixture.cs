@@ -70,15 +70,6 @@ namespace RealPresenceContent.Tests
             return PinCount(ip) == before ? null : LatestPin(ip);
         }
 
-        /// <summary>
-        /// Sends one stdin command: "radio off", "radio on" or "quit".
-        /// </summary>
-        public void Send(string command)
-        {
-            m_process.StandardInput.WriteLine(command);
-            m_process.StandardInput.Flush();
-        }
-
         public void Dispose()
         {
             try

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using RealPresenceContent.Model.Hendrix;
+using RealPresenceContent.Model.Legacy;
 using RealPresenceContent.Model.Orion;
 using RealPresenceContent.Utilities;
 using RealPresenceContent.ViewModel;
@@ -47,10 +48,19 @@ namespace RealPresenceContent
                 ViewUtils.PairFrom = PairFrom.MANUAL;
                 ViewUtils.InitializePpcipView(true, address);
                 PPCIPViewModel viewModel = window.ppcipView.ViewModel;
-                // The view model's connected handler names the room from SelectedInfo, which only
-                // its own pairing sets; the address stands for the name here.
-                viewModel.SelectedInfo = new DeviceInfo(address, address, GsHdxDevice.DEVICE_TYPE.LEGACY);
-                Task.Run(() => viewModel.AutoPairForCommandLine(address, password));
+                Task.Run(() =>
+                {
+                    // The view model's connected handler names the room from SelectedInfo, which
+                    // only its own pairing sets; the room's name is found as StartPair finds it,
+                    // and the address stands for it when the room gives none.
+                    HendrixInfo pano = ModuleContext.Instance.HendrixManager.GetHendrixInfo(address);
+                    LegacyRestData legacy = pano == null ? ModuleContext.Instance.LegacyManager.GetLegacySystemInfo(address) : null;
+                    string roomName = pano != null ? pano.Name
+                        : legacy != null && !string.IsNullOrEmpty(legacy.systemName) ? legacy.systemName
+                        : ModuleContext.Instance.GsHdxDeviceManager.GetSystemName(address);
+                    viewModel.SelectedInfo = new DeviceInfo(string.IsNullOrEmpty(roomName) ? address : roomName, address, GsHdxDevice.DEVICE_TYPE.LEGACY);
+                    viewModel.AutoPairForCommandLine(address, password);
+                });
             }
             LogManager.DebugMethodExit();
         }

@@ -199,7 +199,23 @@ namespace RealPresenceContent.View
                     ViewUtils.ShareMonitorIndex = -1;
                 }
                 item.IsSend = true;
+                // The toolbar is made (and subscribed) before the room is asked, so it sees the
+                // first Playing and the room's first layout notice. It is shown once the start is
+                // sent, as it reads the content type then; a refused start closes it again.
+                MainWindow window = ViewUtils.WPFWindow();
+                if (window.ToolBar == null)
+                {
+                    window.ToolBar = new ShareContentToolbar();
+                }
                 SharingManager.Instance.ShareLocalContent(item);
+                if (SharingManager.Instance.IsLocalContentSharing())
+                {
+                    window.ToolBar.Show();
+                }
+                else
+                {
+                    window.ToolBar.closeAppToolbar();
+                }
                 if (item is ApplicationInfo application)
                 {
                     DrawingObject.Draw(new IntPtr(application.HWND));

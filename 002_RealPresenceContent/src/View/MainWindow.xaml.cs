@@ -84,17 +84,15 @@ namespace RealPresenceContent.View
         }
 
         /// <summary>
-        /// Local content started playing: the sharing toolbar is shown and the window minimized.
-        /// The library raises this off the UI thread.
+        /// Local content started playing: the window is minimized (the share list made the
+        /// sharing toolbar before asking the room). The library raises this off the UI thread.
         /// </summary>
         private void PPCIP_PlayContentStatusChanged(object sender, PlayContentStatusChangedEventArgs e)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (e.PlayContentStatus == PlayContentStatus.Playing && ToolBar == null)
+                if (e.PlayContentStatus == PlayContentStatus.Playing)
                 {
-                    ToolBar = new ShareContentToolbar();
-                    ToolBar.Show();
                     WindowState = WindowState.Minimized;
                 }
             }));

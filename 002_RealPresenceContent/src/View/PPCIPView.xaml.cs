@@ -22,14 +22,18 @@ namespace RealPresenceContent.View
         public PPCIPViewModel ViewModel { get; private set; }
 
         /// <summary>
-        /// A null address keeps the one in the box.
+        /// A null address keeps the one in the box and the view model's state (its error paths
+        /// re-show the view so); an address opens the view afresh.
         /// </summary>
         public void Initialize(bool isManualInput, string address)
         {
             ViewModel.IsPairFromManualInput = isManualInput;
             if (address != null)
             {
+                ViewModel.ClearStatus();
                 ipAddressBox.Text = address;
+                // TextChanged does not fire when the box already holds the address.
+                ViewModel.PairIpAddress = ipAddressBox.Text.Trim();
             }
         }
 

@@ -510,7 +510,7 @@ namespace RealPresenceContent.View
     /// Setting ToolBar to null makes later calls skip this block, so Close and the unsubscribe run
     /// at most once per toolbar.
     /// </summary>
-    private void closeAppToolbar()
+    internal void closeAppToolbar()
     {
       LogManager.Debug("AppToolBar::closeAppToolbar Enter");
 
