@@ -9,8 +9,8 @@ namespace RealPresenceContent.Tests
 {
     /// <summary>
     /// Listens to HendrixManager.HendrixDetected first, then starts a pano and a legacy room
-    /// sending their beacons, so no detection is missed. The test runner's current directory is
-    /// the tests' folder, where BeaconEngine finds iBeaconScanDll.dll. Each address is handled
+    /// sending their beacons, so no detection is missed. BeaconEngine finds iBeaconScanDll.dll in
+    /// the tests' folder, the application folder here. Each address is handled
     /// once in 120 s, so before the rooms start a query that reaches no room sets
     /// LastHttpErrCode back to OK: only this legacy room's beacon can make it NotFound again.
     /// </summary>

@@ -3,12 +3,14 @@ using System.Data.SQLite;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using RealPresenceContent.Model.GsHdxDevice;
 using RealPresenceContent.Model.Hendrix;
 using RealPresenceContent.Model.PairHistory;
 using RealPresenceContent.Model.SmartPairing;
 using RealPresenceContent.Model.SmartPairing.PPCIP;
 using RealPresenceContent.ViewModel;
+using RealPresenceContent.ViewModel.PPCIP;
 using Xunit;
 using PairError = RealPresenceContent.ServiceEngine.PPCIPError;
 
@@ -42,6 +44,7 @@ namespace RealPresenceContent.Tests
         /// Nothing listens here.
         /// </summary>
         private const string Silent = "127.0.5.9";
+        private const string Slow = "127.0.5.8";
         private const string Pin = "2468";
 
         public RoomConnectionTests(RoomConnectionRooms rooms)
@@ -154,6 +157,61 @@ namespace RealPresenceContent.Tests
             {
                 TestHost.Context.LocalPairManager.PairCompleted -= done;
             }
+        }
+
+        [Fact]
+        public void CancellingACommandLinePairingDropsTheAttempt()
+        {
+            // A room that takes the connection but has not answered yet.
+            TcpListener slowRoom = new TcpListener(IPAddress.Parse(Slow), 3232);
+            slowRoom.Start();
+            try
+            {
+                PPCIPViewModel addressView = new PPCIPViewModel();
+                addressView.AutoPairForCommandLine(Slow, "");
+                Assert.Equal(RoomDeviceConnectionStatus.Connecting, Connection.ConnectionStatus);
+                addressView.CancelPair();
+                Assert.Equal(RoomDeviceConnectionStatus.Disconnected, Connection.ConnectionStatus);
+            }
+            finally
+            {
+                slowRoom.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The address view asks whether the room at the typed address is in a session, for its
+        /// End session button, as its text box does.
+        /// </summary>
+        private static PPCIPViewModel AddressViewAskingAbout(string ip)
+        {
+            PPCIPViewModel addressView = new PPCIPViewModel();
+            addressView.PairIpAddress = ip;
+            addressView.TriggerInSessionQuery = true;
+            return addressView;
+        }
+
+        [Fact]
+        public void EndSessionFromTheAddressViewEndsOnlyTheRoomOfTheAddressShown()
+        {
+            new PPCIPViewModel().EndSession();
+            Assert.Equal(PairError.PPCIP_ERROR_NONE, Pair(OpenRoom, "", DEVICE_TYPE.HENDRIX));
+            PPCIPViewModel addressView = AddressViewAskingAbout(OpenRoom);
+            WaitUntil(() => addressView.IsPanoInSession);
+
+            addressView.PairIpAddress = Silent;
+            addressView.EndSession();
+            Assert.True(Hendrix.GetHendrixInfo(OpenRoom).Data.inSession);
+        }
+
+        [Fact]
+        public void TheAddressViewDropsTheAnswerForAnAddressNoLongerShown()
+        {
+            Assert.Equal(PairError.PPCIP_ERROR_NONE, Pair(OpenRoom, "", DEVICE_TYPE.HENDRIX));
+            PPCIPViewModel addressView = AddressViewAskingAbout(OpenRoom);
+            Thread.Sleep(1);
+            addressView.PairIpAddress = Silent;
+            Assert.False(TestHost.WaitUntil(() => addressView.IsPanoInSession, 3));
         }
 
         [Fact]

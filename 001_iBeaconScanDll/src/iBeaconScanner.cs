@@ -157,11 +157,10 @@ namespace iBeaconScanDll
                         var manufacturerDataArry = manufacturerData.Data.ToArray();
                         if (manufacturerData.CompanyId == companyId)
                         {
-                            // The second test has no length check; a section shorter than four
-                            // bytes whose first byte is 0x09 makes the index throw, which the
-                            // catch below swallows, skipping the other sections.
+                            // Each test checks the length first, so a short or empty section is
+                            // passed over and the other sections are still examined.
                             if ((manufacturerData.Data.Length >= 23 && manufacturerDataArry[0] == 2) 
-                                || manufacturerDataArry[0] == 0x09 && manufacturerDataArry[1] == 0x06 && manufacturerDataArry[2] == 0x03 && manufacturerDataArry[3] == 0xCB)//CB==203
+                                || manufacturerDataArry.Length >= 4 && manufacturerDataArry[0] == 0x09 && manufacturerDataArry[1] == 0x06 && manufacturerDataArry[2] == 0x03 && manufacturerDataArry[3] == 0xCB)//CB==203
                             {
                                 // Stays empty when no advertisement from this address has carried
                                 // a name yet.

@@ -8,13 +8,13 @@ namespace RealPresenceContent.CommonConverters
     {
         /// <summary>
         /// Expects values[0] as enabled and values[1] as active, both bool. Disabled wins, so a
-        /// disabled control shows the disabled icon whatever its active state. Null values give a
-        /// null image.
+        /// disabled control shows the disabled icon whatever its active state. Null or unset values
+        /// give a null image.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             BitmapImage result = null;
-            if(values != null)
+            if(values != null && values[0] is bool && values[1] is bool)
             {
                 bool isEnable = (bool)values[0];
                 bool isActive = (bool)values[1];

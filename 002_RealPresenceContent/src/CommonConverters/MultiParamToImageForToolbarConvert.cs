@@ -10,13 +10,13 @@ namespace RealPresenceContent.CommonConverters
     {
         /// <summary>
         /// Expects the panel state and the hold-down flag. Only onstage with hold-down set shows
-        /// minimize; every other pair, including minimized or allState, shows full screen. Null
-        /// values give null.
+        /// minimize; every other pair, including minimized or allState, shows full screen. Null or
+        /// unset values give null.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             BitmapImage result = null;
-            if(values != null)
+            if(values != null && values[0] is PanelViewState && values[1] is bool)
             {
                 PanelViewState lavelView = (PanelViewState)values[0];
                 bool isHoldDown = (bool)values[1];

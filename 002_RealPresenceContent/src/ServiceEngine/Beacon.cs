@@ -59,9 +59,9 @@ namespace RealPresenceContent.ServiceEngine
             bool bRet = false;
             try
             {
-                // LoadFrom resolves the relative path against the current directory, not the
-                // application folder.
-                Type type = Assembly.LoadFrom("iBeaconScanDll.dll").GetType("iBeaconScanDll.iBeaconScanner");
+                // The library is loaded from the application folder, whatever the current
+                // directory is.
+                Type type = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "iBeaconScanDll.dll")).GetType("iBeaconScanDll.iBeaconScanner");
                 // Create instance of class           
                 _iBeaconScannerClassObj = Activator.CreateInstance(type);
                 // get method info of iBeaconScanner class

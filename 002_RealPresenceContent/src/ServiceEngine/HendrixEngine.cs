@@ -194,7 +194,7 @@ namespace RealPresenceContent.ServiceEngine
 
         /// <summary>
         /// The callback runs on a thread-pool thread, and only on success. An error raised inside
-        /// the async lambda is not caught by this try, and the callback is not called.
+        /// the async lambda is logged there, and the callback is not called.
         /// </summary>
         public void AsyncGetHendrixInfoEx(string ip, string restApiUrl, string requestData, Action<string> resultCallback)
         {
@@ -208,15 +208,22 @@ namespace RealPresenceContent.ServiceEngine
 
                 request.BeginGetResponse(r =>
                 {
-                    using (var responseObj = request.EndGetResponse(r) as HttpWebResponse)
+                    try
                     {
-                        StreamReader reader = new StreamReader(responseObj.GetResponseStream());
-                        responseMessage = reader.ReadToEnd();
-                        reader.Close();
-                        if (resultCallback != null)
+                        using (var responseObj = request.EndGetResponse(r) as HttpWebResponse)
                         {
-                            resultCallback(responseMessage);
+                            StreamReader reader = new StreamReader(responseObj.GetResponseStream());
+                            responseMessage = reader.ReadToEnd();
+                            reader.Close();
+                            if (resultCallback != null)
+                            {
+                                resultCallback(responseMessage);
+                            }
                         }
+                    }
+                    catch (Exception exception)
+                    {
+                        LogManager.Exception(exception);
                     }
                 }, request);
             }
@@ -228,7 +235,7 @@ namespace RealPresenceContent.ServiceEngine
 
         /// <summary>
         /// Fire and forget: the response is only closed. Errors inside the completion lambda are
-        /// not caught here.
+        /// logged there.
         /// </summary>
         public void TriggerPin(string restApiUrl, string requestData)
         {
@@ -243,7 +250,16 @@ namespace RealPresenceContent.ServiceEngine
                 requestWriter.Close();
 
                 httpWebRequest.BeginGetResponse(r =>
-                    ((HttpWebRequest)r.AsyncState).EndGetResponse(r).Close(),
+                    {
+                        try
+                        {
+                            ((HttpWebRequest)r.AsyncState).EndGetResponse(r).Close();
+                        }
+                        catch (Exception exception)
+                        {
+                            LogManager.Exception(exception);
+                        }
+                    },
                     httpWebRequest  // ensure httpWebRequest won't be collected by GC when BeginGetResponse to prevent crash issue
                 );               
             }

@@ -190,20 +190,17 @@ namespace RealPresenceContent.ServiceEngine
         {
             try
             {
-                // The ID lookup runs before the write lock is taken, so another writer may change
-                // the table between the lookup and the update.
+                // The write lock (recursive) is held from the ID lookup to the insert or update, so
+                // no other writer can change the table in between.
+                SQLiteDBProvider.Lock.AcquireWriteLock();
                 int nId = GetPairIDWithPairInfo(info);
                 // if the item doesn't exist in db, add it
                 if (nId == -1)
                 {
-                    // The insert path returns before the write lock is taken, yet the finally
-                    // block still releases the write lock.
                     AddPairInfo(info);
                     return 0;
                 }
 
-                // The write lock is only taken on the update path.
-                SQLiteDBProvider.Lock.AcquireWriteLock();
                 using (SQLiteConnection conn = SQLiteDBProvider.CreateConnection())
                 {
                     conn.Open();

@@ -520,6 +520,7 @@ namespace RealPresenceContent.View
         this.Close();
         smartPairingUIMgr.SmartPairingManager.PPCIP.PlayContentStatusChanged -= this.PPCIP_PlayContentStatusChanged;
         smartPairingUIMgr.RoomDeviceDisconnected -= ShareContentToolbarViewModel_RoomDeviceDisconnected;
+        SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
         ViewUtils.WPFWindow().ToolBar = null;
       }
 

@@ -152,7 +152,7 @@ namespace RealPresenceContent.ViewModel
             set
             {
                 maxRestoreBtnIsChecked = value;
-                OnPropertyChanged("maxRestoreBtnIsChecked");
+                OnPropertyChanged("MaxRestoreBtnIsChecked");
             }
         }
         private bool maxRestoreBtnIsEnable = false;

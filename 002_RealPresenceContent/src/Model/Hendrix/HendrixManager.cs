@@ -199,8 +199,7 @@ namespace RealPresenceContent.Model.Hendrix
         {
             // A payload is read as an IP beacon only when it has at least 23 bytes: bytes 2..17
             // hold a 16-byte GUID and bytes 18..21 hold the encoded address. Shorter payloads fall
-            // through to the 0x09 0x06 0x03 0xCB check, which reads indexes 0..3 before its length
-            // test.
+            // through to the 0x09 0x06 0x03 0xCB check, which tests for at least 8 bytes first.
             if (e.PayloadData.Length >= 23)
             { // Get IP address informations
                 byte[] guidData = new byte[16];
@@ -252,7 +251,7 @@ namespace RealPresenceContent.Model.Hendrix
 
                 }
             }
-            else if (e.PayloadData[0] == 0x09 && e.PayloadData[1] == 0x06 && e.PayloadData[2] == 0x03 && e.PayloadData[3] == 0xCB && e.PayloadData.Length >= 8)
+            else if (e.PayloadData.Length >= 8 && e.PayloadData[0] == 0x09 && e.PayloadData[1] == 0x06 && e.PayloadData[2] == 0x03 && e.PayloadData[3] == 0xCB)
             {
                 byte[] ipBytes = new byte[4] { e.PayloadData[4], e.PayloadData[5], e.PayloadData[6], e.PayloadData[7] };
                 // AirPlay-style beacons carry the address in plain form at bytes 4..7, so no
@@ -708,7 +707,7 @@ namespace RealPresenceContent.Model.Hendrix
                 }
                 
                 // The callback runs when the engine completes the request. An exception thrown
-                // there is not caught by the surrounding try.
+                // there is caught and logged by the engine, not by the surrounding try.
                 m_HendrixEngine.AsyncGetHendrixInfoEx(ipAddress, requestUrl, string.Empty, delegate(string resultString)
                     {
                         HendrixRestData restData = (HendrixRestData)JsonHelper.ParseDetailResponse(resultString, typeof(HendrixRestData));
@@ -838,9 +837,11 @@ namespace RealPresenceContent.Model.Hendrix
                 if (ret != null && ret.Type == DeviceType.DEVICE_HENDRIX)
                 {
                     LogManager.Debug("GetLayoutControlSupportFlag:: Pano version: {0}", SmartPairingManager.SharedInstance().CurrentConnectItem.DeviceVersion);
-                    // This is an ordinal text comparison, not a numeric one. "10.1" sorts below
-                    // "2", and a null version compares below everything.
-                    if (string.Compare(SmartPairingManager.SharedInstance().CurrentConnectItem.DeviceVersion, "2", true) >= 0)
+                    // The major version, the number before the first dot, must be 2 or more; a
+                    // null version is not supported.
+                    string version = SmartPairingManager.SharedInstance().CurrentConnectItem.DeviceVersion;
+                    int major;
+                    if (version != null && int.TryParse(version.Split('.')[0], out major) && major >= 2)
                     {
                         support = true;
                     }
@@ -1076,7 +1077,7 @@ namespace RealPresenceContent.Model.Hendrix
                         }
                     }
                 }
-            }catch { }
+            }catch (Exception ex) { LogManager.Exception(ex); }
         }
 
         private void parseNewVersionLayoutInfo(List<StateChangedPanelView_NewVersion> viewObjects) 
@@ -1213,7 +1214,7 @@ namespace RealPresenceContent.Model.Hendrix
                         }
                     }
                 }
-            }catch { }
+            }catch (Exception ex) { LogManager.Exception(ex); }
         }
 
 

@@ -49,9 +49,9 @@ namespace RealPresenceContent.Model.Orion
                     Microsoft.Win32.RegistryKey pRegistryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(BROWSER_EMULATION_KEY, true);
                     if(pRegistryKey == null)
                     {
-                        // CreateSubKey's result is dropped and the key reopened writable; the key
+                        // CreateSubKey's result is closed and the key reopened writable; the key
                         // is still null if creation failed.
-                        Microsoft.Win32.Registry.CurrentUser.CreateSubKey(BROWSER_EMULATION_KEY);
+                        Microsoft.Win32.Registry.CurrentUser.CreateSubKey(BROWSER_EMULATION_KEY)?.Close();
                         pRegistryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(BROWSER_EMULATION_KEY, true);
                     }
 
@@ -68,6 +68,7 @@ namespace RealPresenceContent.Model.Orion
                         {
                             pRegistryKey.DeleteValue(applicationName, false);
                         }
+                        pRegistryKey.Close();
                     }
                     else
                     {
@@ -98,6 +99,7 @@ namespace RealPresenceContent.Model.Orion
                 if(pRegistryKey != null)
                 {
                     Object value = pRegistryKey.GetValue(applicationName, null);
+                    pRegistryKey.Close();
                     if(value != null)
                     {
                         result = (BrowserEmulationVersion)Convert.ToInt32(value);
@@ -204,6 +206,7 @@ namespace RealPresenceContent.Model.Orion
             Microsoft.Win32.RegistryKey pRegistryKey = GetRangeKey(ipAddress);
             pRegistryKey.SetValue(ALL_PROTOCOL, value, Microsoft.Win32.RegistryValueKind.DWord);
             pRegistryKey.SetValue(RANGE_ADDRESS, ipAddress, Microsoft.Win32.RegistryValueKind.String);
+            pRegistryKey.Close();
         }
 
         /// <summary>
@@ -228,6 +231,7 @@ namespace RealPresenceContent.Model.Orion
                 {
                     return key;
                 }
+                key.Close();
             }
 
             throw new Exception(@"No range slot can be used.");
@@ -256,6 +260,7 @@ namespace RealPresenceContent.Model.Orion
                     Microsoft.Win32.RegistryKey key = GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser, subdirectory);
                     string subDomain = domainFragments[0];
                     SetDomainNameValue(GetOrCreateSubKey(key, subDomain), value);
+                    key.Close();
                 }
                 else
                 {
@@ -277,6 +282,7 @@ namespace RealPresenceContent.Model.Orion
             {
                 subDomainRegistryKey.SetValue(ALL_PROTOCOL, value, Microsoft.Win32.RegistryValueKind.DWord);
             }
+            subDomainRegistryKey.Close();
         }
 
         private static Microsoft.Win32.RegistryKey GetOrCreateSubKey(Microsoft.Win32.RegistryKey parentKey, string subKeyPath)

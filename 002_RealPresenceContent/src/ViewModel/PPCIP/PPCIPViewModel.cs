@@ -117,6 +117,7 @@ namespace RealPresenceContent.ViewModel.PPCIP
                 {
                     IsPanoInSession = false;
                     endSessionIp = String.Empty;
+                    endSessionPano = null;
                 }
 
                 OnPropertyChanged("TriggerInSessionQuery");
@@ -234,7 +235,8 @@ namespace RealPresenceContent.ViewModel.PPCIP
 
         /// <summary>
         /// Runs for connection errors reported by the PPCIP channel, including those caused by
-        /// CancelPair. Any exception is swallowed so the finally block still restores the view.
+        /// CancelPair. Any exception is swallowed, and the device list is then shown with the
+        /// connection-failed message.
         /// </summary>
         private void PPCIP_RoomDeviceConnectErrored(object sender, RoomDeviceConnectErrorEventArgs e)
         {
@@ -292,12 +294,12 @@ namespace RealPresenceContent.ViewModel.PPCIP
             catch
             { 
                 /*You should aviod exception here. */
+                ViewUtils.NavigateToTargetView(CentralViewType.DeviceListView, null);
+                ViewUtils.NotifyErrorToDeviceListView(StringUtils.GetString("PPA_PPCIP_ERROR_CONNECTION_FAILED"));
             }
             finally
             {
                 this.m_cancelFlag = false;
-                ViewUtils.NavigateToTargetView(CentralViewType.DeviceListView, null);
-                ViewUtils.NotifyErrorToDeviceListView(StringUtils.GetString("PPA_PPCIP_ERROR_CONNECTION_FAILED"));
             }
             LogManager.DebugMethodExit();
         }
@@ -440,7 +442,8 @@ namespace RealPresenceContent.ViewModel.PPCIP
 
         /// <summary>
         /// Only dotted IPv4 input is queried. A host name leaves IsPanoInSession false and
-        /// endSessionPano unchanged. Runs on a worker task started by TriggerInSessionQuery.
+        /// endSessionPano unchanged, and so does an answer that comes after the address was
+        /// edited. Runs on a worker task started by TriggerInSessionQuery.
         /// </summary>
         private void QueryPanoInSession(string targetIpOrName)
         {
@@ -448,7 +451,7 @@ namespace RealPresenceContent.ViewModel.PPCIP
             if (Util.IsValidIpv4Address(targetIpOrName))
             {
                 HendrixInfo hendrixInfo = ModuleContext.Instance.HendrixManager.GetHendrixInfo(targetIpOrName);
-                if (hendrixInfo != null)
+                if (hendrixInfo != null && targetIpOrName == PairIpAddress)
                 {
                     IsPanoInSession = hendrixInfo.Data.inSession;
                     endSessionPano = hendrixInfo;
@@ -591,14 +594,19 @@ namespace RealPresenceContent.ViewModel.PPCIP
 
         private HendrixInfo endSessionPano;
         /// <summary>
-        /// Relies on endSessionPano having been set by an earlier QueryPanoInSession. If a PIN is
-        /// required, the end request is left to the PIN view, opened in end-session mode. Otherwise
-        /// the session counts as ended only on 200 or 204, and any other status leaves the flags as
-        /// they were.
+        /// Does nothing unless a QueryPanoInSession for the address shown has set endSessionPano.
+        /// If a PIN is required, the end request is left to the PIN view, opened in end-session
+        /// mode. Otherwise the session counts as ended only on 200 or 204, and any other status
+        /// leaves the flags as they were.
         /// </summary>
         public void EndSession()
         {
             bool isManualInput = true;
+
+            if (endSessionPano == null)
+            {
+                return;
+            }
 
             if (endSessionPano.pinRequired)
             {
@@ -664,8 +672,9 @@ namespace RealPresenceContent.ViewModel.PPCIP
                 };
                 
                 // Cancels the probe task before asking the manager to drop any connection already
-                // started. m_cancelTokenSource is null until StartPair has run at least once.
-                this.m_cancelTokenSource.Cancel();
+                // started. m_cancelTokenSource is null until StartPair has run at least once, and
+                // then there is no probe to cancel.
+                this.m_cancelTokenSource?.Cancel();
                 this.smartPairingUIMgr.SmartPairingManager.CancelConnect();
                 this.m_cancelPairTimeoutTimer.Start();
             }

@@ -104,7 +104,7 @@ namespace RealPresenceContent.ViewModel.PPCIP
 
         private void RaiseOnDispatcher(Action raise)
         {
-            m_dispatcher.BeginInvoke(raise);
+            m_dispatcher.BeginInvoke(DispatcherPriority.Normal, raise);
         }
     }
 }

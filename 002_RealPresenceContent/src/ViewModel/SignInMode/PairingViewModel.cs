@@ -110,6 +110,7 @@ namespace RealPresenceContent.ViewModel.SignInMode
 
                 PairingInformation = StringUtils.GetString("PPA_PARING_CONNECTING_INFORMATION");
                 m_errorMessage = string.Empty;
+                m_cloudPairResult = PholioError.CLOUD_OK;
                 // A fresh token source is made for each attempt; ResetPair and CancelPair cancel
                 // only the one made by the most recent StartPair.
                 m_cancelTokenSource = new CancellationTokenSource();
@@ -118,7 +119,8 @@ namespace RealPresenceContent.ViewModel.SignInMode
 
                 // The pairing work runs off the calling thread. The token only stops the task if
                 // it is cancelled before the task starts; after that, cancellation depends on the
-                // managers being told to stop.
+                // managers being told to stop. An exception in the work is logged and moves back
+                // with the connection-failed message.
                 Task.Factory.StartNew(() =>
                 {
                     if (targetDevice is HendrixInfo)
@@ -201,7 +203,16 @@ namespace RealPresenceContent.ViewModel.SignInMode
                            
                         }
                     }
-                }, m_cancelTokenSource.Token);
+                }, m_cancelTokenSource.Token).ContinueWith(task =>
+                {
+                    LogManager.Exception(task.Exception);
+                    if (!moveToTheViewPrePairingView)
+                    {
+                        moveToTheViewPrePairingView = true;
+                        m_errorMessage = StringUtils.GetString("PPA_PPCIP_ERROR_CONNECTION_FAILED");
+                        ViewUtils.MoveBackLastView(m_errorMessage);
+                    }
+                }, TaskContinuationOptions.OnlyOnFaulted);
                
             }
             catch (Exception ex)
@@ -293,8 +304,8 @@ namespace RealPresenceContent.ViewModel.SignInMode
         {
             UnRegisterPairStatusChangedEvent();
 
-            // When a cancel is pending, this moves back and then still falls through to the result
-            // checks below, so one event can cause more than one navigation.
+            // When a cancel is pending, this only moves back; the result checks below are skipped,
+            // so one event causes one navigation.
             if (m_CancelPairFlag)
             {
                 if (cancelTimeoutTimer != null && cancelTimeoutTimer.IsEnabled)
@@ -306,6 +317,7 @@ namespace RealPresenceContent.ViewModel.SignInMode
                 LogManager.Debug("Pair canceled successfully, move back");
                 ViewUtils.MoveBackLastView(string.Empty);
                 m_CancelPairFlag = false;
+                return;
             }
 
             // A successful pair navigates and updates the counters, then returns before any error
@@ -314,7 +326,7 @@ namespace RealPresenceContent.ViewModel.SignInMode
             {
                 SharingManager.Instance.SetLayoutControlVisibleState();
 
-                if (m_currentPairHendrix != null)
+                if (m_currentPairHendrix != null && !string.IsNullOrEmpty(m_currentPairHendrix.Name))
                 {
                     SmartPairingManager.SharedInstance().CurrentConnectItem.DeviceName = m_currentPairHendrix.Name;
                 }
@@ -453,8 +465,8 @@ namespace RealPresenceContent.ViewModel.SignInMode
         private Task cloudPairSubTask = null;
         private PPCIPError m_localPairResult = PPCIPError.PPCIP_ERROR_UNKNOWN;
         /// <summary>
-        /// Read by the completion handler to tell that a cloud failure needs a PIN. It is not reset
-        /// between attempts, so a value from an earlier cloud pairing can still apply.
+        /// Read by the completion handler to tell that a cloud failure needs a PIN. StartPair resets
+        /// it, so a value from an earlier cloud pairing does not apply to a later attempt.
         /// </summary>
         private PholioError m_cloudPairResult = PholioError.CLOUD_OK;
 
@@ -915,14 +927,15 @@ namespace RealPresenceContent.ViewModel.SignInMode
         }
 
         /// <summary>
-        /// The handler is read and called without a local copy, so an unsubscribe on another thread
-        /// between the check and the call could leave it null.
+        /// The handler is copied before the check, so an unsubscribe on another thread cannot leave
+        /// it null between the check and the call.
         /// </summary>
         private void RaisePairCompleteEvent(BaseDeviceInfo targetDevice, PPCIPError error, bool isInCloud)
         {
-            if (PairCompelteEvent != null)
+            EventHandler<PairCompleteEventArgs> handler = PairCompelteEvent;
+            if (handler != null)
             {
-                PairCompelteEvent(this, new PairCompleteEventArgs(targetDevice, error, isInCloud));
+                handler(this, new PairCompleteEventArgs(targetDevice, error, isInCloud));
             }
         }
         #endregion
