@@ -209,6 +209,7 @@ namespace RealPresenceContent.Tests
         {
             Assert.Equal(PairError.PPCIP_ERROR_NONE, Pair(OpenRoom, "", DEVICE_TYPE.HENDRIX));
             PPCIPViewModel addressView = AddressViewAskingAbout(OpenRoom);
+            // The query is under way (it takes tens of milliseconds) when the address is edited.
             Thread.Sleep(1);
             addressView.PairIpAddress = Silent;
             Assert.False(TestHost.WaitUntil(() => addressView.IsPanoInSession, 3));
