@@ -18,10 +18,10 @@ namespace RealPresenceContent.CommonConverters
             BitmapImage result = null;
             if(values != null && values[0] is PanelViewState && values[1] is bool)
             {
-                PanelViewState lavelView = (PanelViewState)values[0];
+                PanelViewState panelViewState = (PanelViewState)values[0];
                 bool isHoldDown = (bool)values[1];
 
-                if (lavelView == PanelViewState.onstage && isHoldDown)
+                if (panelViewState == PanelViewState.onstage && isHoldDown)
                 {
                     result = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Icons/ShareWindowToolBar/icon_minimize_normal.png"));
                 }

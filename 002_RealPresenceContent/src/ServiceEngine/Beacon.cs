@@ -7,10 +7,10 @@ namespace RealPresenceContent.ServiceEngine
 {
     public class BeaconDetectedEventArgs : EventArgs
     {
-        public BeaconDetectedEventArgs(string name, short radio, byte[] payLoad)
+        public BeaconDetectedEventArgs(string name, short rssi, byte[] payLoad)
         {
             Name = name;
-            Rssi = radio;
+            Rssi = rssi;
             PayloadData = payLoad;
         }
 
@@ -139,10 +139,10 @@ namespace RealPresenceContent.ServiceEngine
                     // The fields are read by name through reflection. A renamed property, or an
                     // Rssi that is not a boxed short, throws here and the exception is logged.
                     string name = Convert.ToString(args.GetType().GetProperty("Name").GetValue(args, null));
-                    short radio = (short)args.GetType().GetProperty("Rssi").GetValue(args, null);
+                    short rssi = (short)args.GetType().GetProperty("Rssi").GetValue(args, null);
                     byte[] payLoad = (byte[])args.GetType().GetProperty("PayloadData").GetValue(args, null);
 
-                    BeaconDetectedEventArgs info = new BeaconDetectedEventArgs(name, radio, payLoad);
+                    BeaconDetectedEventArgs info = new BeaconDetectedEventArgs(name, rssi, payLoad);
                     _engine.BeaconDetected(_engine, info);
                 }
 

@@ -212,11 +212,11 @@ namespace RealPresenceContent.ServiceEngine
                     cmd.Parameters.Add(new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.DEVICE_NAME), info.DeviceName));
                     cmd.Parameters.Add(new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.DEVICE_IP), info.DeviceIp));
 
-                    SQLiteParameter staVersionParameter = new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.LAST_PAIR_TIME), System.Data.DbType.Int64);
+                    SQLiteParameter lastPairTimeParameter = new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.LAST_PAIR_TIME), System.Data.DbType.Int64);
                     // Only the Ticks are stored; with the matching read, the value comes back as
                     // the same instant.
-                    staVersionParameter.Value = info.LastPairTime.Ticks;
-                    cmd.Parameters.Add(staVersionParameter);
+                    lastPairTimeParameter.Value = info.LastPairTime.Ticks;
+                    cmd.Parameters.Add(lastPairTimeParameter);
 
                     // The ID is bound as UInt32 although the lookup returns a signed int; row ids
                     // here are positive, so the value fits.
@@ -296,9 +296,9 @@ namespace RealPresenceContent.ServiceEngine
                 cmd.Parameters.Add(new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.DEVICE_NAME), info.DeviceName));
                 cmd.Parameters.Add(new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.DEVICE_IP), info.DeviceIp));
 
-                SQLiteParameter staVersionParameter = new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.LAST_PAIR_TIME), System.Data.DbType.Int64);
-                staVersionParameter.Value = info.LastPairTime.Ticks;
-                cmd.Parameters.Add(staVersionParameter);
+                SQLiteParameter lastPairTimeParameter = new SQLiteParameter(String.Format("@{0}", PairHistoryTableColumnName.LAST_PAIR_TIME), System.Data.DbType.Int64);
+                lastPairTimeParameter.Value = info.LastPairTime.Ticks;
+                cmd.Parameters.Add(lastPairTimeParameter);
 
                 int rowCount = cmd.ExecuteNonQuery();
 

@@ -50,9 +50,8 @@ namespace RealPresenceContent.View
                 }
                 else if (PholioManager.Instance.CurrentPairStatus == CLOUD_PAIR_STATUS.PAIRED)
                 {
-                    string current_location = CloudLocationName;
-                    ConnectHint.Text = current_location;
-                    ConnectHint.ToolTip = current_location;
+                    ConnectHint.Text = CloudLocationName;
+                    ConnectHint.ToolTip = CloudLocationName;
                 }
             }
             else

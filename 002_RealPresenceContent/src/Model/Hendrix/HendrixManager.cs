@@ -1034,7 +1034,7 @@ namespace RealPresenceContent.Model.Hendrix
                         {
                             if(null == SharingManager.Instance.LocalContentSharingId)
                             {
-                                string planelId = null;
+                                string panelId = null;
                                 PanelViewState curpanelstate = PanelViewState.allState;
                                 bool restorable = false;
                                 foreach(var viewObject in viewObjects)
@@ -1045,16 +1045,16 @@ namespace RealPresenceContent.Model.Hendrix
                                     // In the older format, the first local-looking panel is used.
                                     // If none is found, the ID stays null and allState is
                                     // reported.
-                                    if(IsLocalId(viewObject.sourceId) && null == planelId)
+                                    if(IsLocalId(viewObject.sourceId) && null == panelId)
                                     {
-                                        planelId = viewObject.sourceId;
+                                        panelId = viewObject.sourceId;
                                         curpanelstate = viewObject.State;
                                         restorable = viewObject.restorable;
                                     }
                                 }
                                 
-                                SharingManager.Instance.LocalContentSharingId = planelId;
-                                LogManager.Info("parseLayoutInfo - LocalContentSharingId now: " + planelId);
+                                SharingManager.Instance.LocalContentSharingId = panelId;
+                                LogManager.Info("parseLayoutInfo - LocalContentSharingId now: " + panelId);
                                 changeLocalFileStatus(curpanelstate, restorable, true);    
                             }
                             else
@@ -1172,7 +1172,7 @@ namespace RealPresenceContent.Model.Hendrix
                         {
                             if(null == SharingManager.Instance.LocalContentSharingId)
                             {
-                                string planelId = null;
+                                string panelId = null;
                                 PanelViewState curpanelstate = PanelViewState.allState;
                                 bool restorable = false;
                                 foreach(var viewObject in viewObjects)
@@ -1184,14 +1184,14 @@ namespace RealPresenceContent.Model.Hendrix
                                     // because this loop does not stop at the first match.
                                     if(IsLocalId(viewObject.panelId))
                                     {
-                                        planelId = viewObject.panelId;
+                                        panelId = viewObject.panelId;
                                         curpanelstate = viewObject.State;
                                         restorable = viewObject.restorable;
                                     }
                                 }
                                 
-                                SharingManager.Instance.LocalContentSharingId = planelId;
-                                LogManager.Info("parseNewVersionLayoutInfo - LocalContentSharingId now: " + planelId);
+                                SharingManager.Instance.LocalContentSharingId = panelId;
+                                LogManager.Info("parseNewVersionLayoutInfo - LocalContentSharingId now: " + panelId);
                                 changeLocalFileStatus(curpanelstate, restorable, true);    
                             }
                             else
@@ -1239,7 +1239,7 @@ namespace RealPresenceContent.Model.Hendrix
             }
         }
 
-        private void HendrixManager_OpenWebSocketErrorNotified(object seder, OpenWebSocketEventArgs errorInfo)
+        private void HendrixManager_OpenWebSocketErrorNotified(object sender, OpenWebSocketEventArgs errorInfo)
         {
             LogManager.Debug("HendrixManager_OpenWebSocketErrorNotified:: error is {0}", errorInfo.ErrorInfo);
             SharingManager.Instance.LayoutControlVisible = false;

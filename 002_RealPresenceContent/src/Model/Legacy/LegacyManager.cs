@@ -20,7 +20,7 @@ namespace RealPresenceContent.Model.Legacy
 
         public LegacyRestData GetLegacySystemInfo(string ipAddress)
         {
-            string resultXmlContent = string.Empty;
+            string resultJsonContent = string.Empty;
             LegacyRestData legacyData = null;
             try
             {
@@ -33,9 +33,9 @@ namespace RealPresenceContent.Model.Legacy
                 HttpStatusCode responseHttpStatusCode;
                 // Returns null on any failed request or on a parse error, which is only logged;
                 // callers must handle null.
-                if (m_legacyEngine.GetLegacyInfoEx(ipAddress, systemInfoUrl, string.Empty, out resultXmlContent, out responseHttpStatusCode))
+                if (m_legacyEngine.GetLegacyInfoEx(ipAddress, systemInfoUrl, string.Empty, out resultJsonContent, out responseHttpStatusCode))
                 {
-                    legacyData = (LegacyRestData)JsonHelper.ParseDetailResponse(resultXmlContent, typeof(LegacyRestData));
+                    legacyData = (LegacyRestData)JsonHelper.ParseDetailResponse(resultJsonContent, typeof(LegacyRestData));
                 }
                 #endregion
 
