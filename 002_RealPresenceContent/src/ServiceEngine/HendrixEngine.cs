@@ -500,10 +500,9 @@ namespace RealPresenceContent.ServiceEngine
             
             // websoket verify password 
             string pinPassword = SmartPairingManager.SharedInstance().CurrentConnectItem.PPCIPPassword;
-            // The login message has the form {"login":{"pin":"..."}}; strPin is not sent.
+            // The login message has the form {"login":{"pin":"..."}}.
             JObject jobjLayoutControl = new JObject();
             jobjLayoutControl["pin"] = pinPassword;
-            String strPin = jobjLayoutControl.ToString();
 
             JObject jobj = new JObject()
             {

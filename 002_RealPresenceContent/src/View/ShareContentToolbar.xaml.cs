@@ -70,12 +70,8 @@ namespace RealPresenceContent.View
       registerEvents();
 
       // R5.7.4 Win10 fix - Allow users to split/windowed/restore a screenshare window
-      Image image = new System.Windows.Controls.Image();
-      image.Source = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Icons/AppTopbar/normal-info-bar_724x30.png"));
-      myGreenBrush.ImageSource = image.Source;
-
-      image.Source = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Icons/AppTopbar/covered-info-bar_724x30.png"));
-      myRedBrush.ImageSource = image.Source;
+      myGreenBrush.ImageSource = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Icons/AppTopbar/normal-info-bar_724x30.png"));
+      myRedBrush.ImageSource = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Icons/AppTopbar/covered-info-bar_724x30.png"));
 
       // The share list comes from whichever paired view is visible at construction. If neither is
       // visible the field stays null.
@@ -443,8 +439,6 @@ namespace RealPresenceContent.View
 
       ViewUtils.WPFWindow().RestoreWindow();
 
-      var cs = smartPairingUIMgr.SmartPairingManager.PPCIP.CurrentConnectionStatus;
-
       LogManager.Debug("AppToolBar::stopContent Exit");
     }
 
@@ -605,7 +599,7 @@ namespace RealPresenceContent.View
         pvState, bPanelRestorable, currentId);
 
       // inc R4.8 SSIT fix, if panelview state is onstage and the panel is restorable, we will restore
-      if (pvState == PanelViewState.onstage & bPanelRestorable == true)
+      if (pvState == PanelViewState.onstage && bPanelRestorable)
       {
         ModuleContext.Instance.HendrixManager.SetContentLayoutState(devicesIP, contentSharingInstanceIds,
           PanelActions.RESTORE_FROM_FULL_SCREEN, devicesPassword);
@@ -630,7 +624,7 @@ namespace RealPresenceContent.View
 
       MonitorHelper.User_32.EnumDisplaySettings(screen.DeviceName, -2, ref resolution);
 
-      return new MonitorHelper.PysicalResolution() { Width = (int)resolution.dmPelsWidth, Height = (int)resolution.dmPelsHeight };
+      return new MonitorHelper.PysicalResolution() { Width = resolution.dmPelsWidth, Height = resolution.dmPelsHeight };
     }
 
     private void btnZoom_Click(object sender, RoutedEventArgs e)

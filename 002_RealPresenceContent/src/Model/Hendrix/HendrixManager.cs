@@ -820,8 +820,7 @@ namespace RealPresenceContent.Model.Hendrix
         }
         public string GetUserNameForPair()
         {
-            String userName = Environment.UserName; 
-            return userName;
+            return Environment.UserName;
         }
         public bool GetLayoutControlSupportFlag()
         {
@@ -973,8 +972,7 @@ namespace RealPresenceContent.Model.Hendrix
                             // equals the panel's sourceId.
                             if (ModuleContext.Instance.PholioManager.GetContentSessionID(fileId).Equals(viewObjects[0].sourceId)) 
                             {
-                                bool bRestorable = viewObjects[0].restorable;
-                                changeCloudFileStatus(fileId, viewObjects[0].State, viewObjects[0].restorable, bRestorable);
+                                changeCloudFileStatus(fileId, viewObjects[0].State, viewObjects[0].restorable, viewObjects[0].restorable);
                             }
                             else
                             {
@@ -1113,8 +1111,7 @@ namespace RealPresenceContent.Model.Hendrix
                             string fileId = ((CloudFileItem)item).FileObject.id;
                             if (ModuleContext.Instance.PholioManager.GetContentSessionID(fileId).Equals(viewObjects[0].panelId)) 
                             {
-                                bool bRestorable = viewObjects[0].restorable;
-                                changeCloudFileStatus(fileId, viewObjects[0].State, viewObjects[0].restorable, bRestorable);
+                                changeCloudFileStatus(fileId, viewObjects[0].State, viewObjects[0].restorable, viewObjects[0].restorable);
                             }
                             else
                             {

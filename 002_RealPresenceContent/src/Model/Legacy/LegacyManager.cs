@@ -26,10 +26,8 @@ namespace RealPresenceContent.Model.Legacy
             {
 
                 #region Parse legacy rest body.
-                string systemInfoUrl = null;
-                // The second format argument is unused because the pattern has only {0}; an IPv6
-                // address would need brackets to form a valid host.
-                systemInfoUrl = string.Format(LEGACY_SYSTEM_INFO_URL_FORMAT, ipAddress, "");
+                // An IPv6 address would need brackets to form a valid host.
+                string systemInfoUrl = string.Format(LEGACY_SYSTEM_INFO_URL_FORMAT, ipAddress);
                 HttpStatusCode responseHttpStatusCode;
                 // Returns null on any failed request or on a parse error, which is only logged;
                 // callers must handle null.

@@ -55,7 +55,6 @@ namespace RealPresenceContent.ViewModel.PPCIP
                     m_pairIpAddress = value;
                     OnPropertyChanged("PairIpAddress");
                     ErrorMessage = String.Empty;
-                    this.m_pairIpAddress = value;
                     TriggerInSessionQuery = false;
                 }
             }
@@ -91,7 +90,6 @@ namespace RealPresenceContent.ViewModel.PPCIP
                     m_pairDeviceName = value;
                     OnPropertyChanged("PairDeviceName");
                     ErrorMessage = String.Empty;
-                    this.m_pairDeviceName = value;
                     TriggerInSessionQuery = false;
                 }
             }
