@@ -175,14 +175,14 @@ namespace RealPresenceContent.Model.Orion
                 {
                     // Hosts with one label or more than three are rejected, so "a.b.example.com"
                     // is logged as unsupported.
-                    string subdirectory = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\" + remoteHost;
+                    string subdirectory = ZONE_MAP_DOMAINS_KEY + @"\" + remoteHost;
                     SetDomainNameValue(GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser,
                         subdirectory), value);
                 }
                 else if (domainFragments.Length == 3)
                 {
                     string domain = domainFragments[1] + "." + domainFragments[2];
-                    string subdirectory = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\" + domain;
+                    string subdirectory = ZONE_MAP_DOMAINS_KEY + @"\" + domain;
                     SetDomainNameValue(GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser,
                         subdirectory), value);
                 }
@@ -218,7 +218,7 @@ namespace RealPresenceContent.Model.Orion
             for (int index = 1; index < int.MaxValue; index++)
             {
                 Microsoft.Win32.RegistryKey key = GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser,
-                    @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Ranges\Range" + index);
+                    RANGES_KEY + @"\Range" + index);
 
                 object value = key.GetValue(RANGE_ADDRESS);
                 // An empty slot is taken; a RangeN key with no :Range value counts as empty even
@@ -247,7 +247,7 @@ namespace RealPresenceContent.Model.Orion
                 // 0:subdomain 1:domain 2:suffix
                 if (domainFragments.Length == 2)
                 {
-                    string subdirectory = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\" + remoteHost;
+                    string subdirectory = ZONE_MAP_DOMAINS_KEY + @"\" + remoteHost;
                     SetDomainNameValue(GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser,
                         subdirectory), value);
                 }
@@ -256,7 +256,7 @@ namespace RealPresenceContent.Model.Orion
                     // For "a.example.com" this writes Domains\example.com\a, trusting only that
                     // subdomain, unlike the intranet path, which covers the whole domain.
                     string domain = domainFragments[1] + "." + domainFragments[2];
-                    string subdirectory = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\" + domain;
+                    string subdirectory = ZONE_MAP_DOMAINS_KEY + @"\" + domain;
                     Microsoft.Win32.RegistryKey key = GetOrCreateSubKey(Microsoft.Win32.Registry.CurrentUser, subdirectory);
                     string subDomain = domainFragments[0];
                     SetDomainNameValue(GetOrCreateSubKey(key, subDomain), value);
