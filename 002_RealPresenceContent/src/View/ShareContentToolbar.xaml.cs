@@ -572,10 +572,7 @@ namespace RealPresenceContent.View
       PanelViewState pvState = PanelViewState.allState;
       bool bPanelRestorable = false;
 
-      ApplicationInfo appInfo;
-      MonitorInfo monitorInfo;
-
-      object tempInfo = SharingManager.Instance.GetLocalContentSharing();
+      object sharingInfo = SharingManager.Instance.GetLocalContentSharing();
 
       string devicesIP = SmartPairingManager.SharedInstance().CurrentConnectItem.IP;
       string devicesPassword = SmartPairingManager.SharedInstance().CurrentConnectItem.PPCIPPassword;
@@ -584,13 +581,11 @@ namespace RealPresenceContent.View
 
       if (smartPairingUIMgr.SmartPairingManager.PPCIP.CurrentContentType == ContentType.CONTENT_TYPE_APPLICATION)
       {
-        appInfo = (ApplicationInfo)tempInfo;
-        pvState = appInfo.State;
+        pvState = ((ApplicationInfo)sharingInfo).State;
       }
       else
       {
-        monitorInfo = (MonitorInfo)tempInfo;
-        pvState = monitorInfo.State;
+        pvState = ((MonitorInfo)sharingInfo).State;
       }
 
       bPanelRestorable = ModuleContext.Instance.PanelRestorable;
