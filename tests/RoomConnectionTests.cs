@@ -165,6 +165,11 @@ namespace RealPresenceContent.Tests
             // A room that takes the connection but has not answered yet.
             TcpListener slowRoom = new TcpListener(IPAddress.Parse(Slow), 3232);
             slowRoom.Start();
+            // The library reports the dropped attempt a moment later; the next test's pairing must
+            // not take that report for its own.
+            bool reported = false;
+            EventHandler<RoomDeviceConnectErrorEventArgs> errored = (s, e) => reported = true;
+            PPCIPManager.SharedInstance().RoomDeviceConnectErrored += errored;
             try
             {
                 PPCIPViewModel addressView = new PPCIPViewModel();
@@ -172,9 +177,11 @@ namespace RealPresenceContent.Tests
                 Assert.Equal(RoomDeviceConnectionStatus.Connecting, Connection.ConnectionStatus);
                 addressView.CancelPair();
                 Assert.Equal(RoomDeviceConnectionStatus.Disconnected, Connection.ConnectionStatus);
+                WaitUntil(() => reported);
             }
             finally
             {
+                PPCIPManager.SharedInstance().RoomDeviceConnectErrored -= errored;
                 slowRoom.Stop();
             }
         }
