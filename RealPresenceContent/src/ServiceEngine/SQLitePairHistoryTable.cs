@@ -281,7 +281,8 @@ namespace RealPresenceContent.ServiceEngine
         #region private methods
 
         /// <summary>
-        /// Inserts a row and then looks up its ID by IP. The caller holds the write lock while this runs.
+        /// Inserts a row and then looks up its ID by IP. The caller holds the write lock while this
+        /// runs.
         /// </summary>
         int AddPairInfo(PairHistoryInfo info)
         {
